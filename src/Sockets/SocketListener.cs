@@ -1,0 +1,64 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using ALTEVEX.Managers;
+using ALTEVEX.UserClasses;
+using ALTEVEX.Debug;
+
+
+namespace ALTEVEX.Sockets
+{
+    class SocketListener
+    {
+        Socket s_Listener;
+        Socket[] s_Worker = new Socket[SocketManager.getMaxConnections()];
+
+        public SocketListener()
+        {
+            s_Listener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            s_Listener.Bind(new IPEndPoint(IPAddress.Any,Settings.SERVER_PORT));
+            s_Listener.Listen(20);
+            s_Listener.BeginAccept(new AsyncCallback(sListener_ConnectionRequest), null);
+            Log.ConsoleWriteLine("Listener Setup.");
+            Log.ConsoleWriteLine("Server now running");
+        }
+        private void sListener_ConnectionRequest(IAsyncResult syncc)
+        {
+            int Placement;
+
+            Placement = FindEmptySocket();
+
+            if (Placement == 0)
+            {
+                Log.ConsoleWriteLine("Connection rejected - no free sockets");
+            }
+            else
+            {
+                Log.ConsoleWriteLine("Connection accepted");
+                SocketManager.activeSockets.Add(Placement, s_Worker[Placement]);
+                s_Worker[Placement] = s_Listener.EndAccept(syncc);
+                try
+                {
+                    ALTEVEXUser ALTEVEX_Worker = new ALTEVEXUser(s_Worker[Placement], Placement);
+                    s_Listener.BeginAccept(new AsyncCallback(sListener_ConnectionRequest), null);
+                    ALTEVEX_Worker = null;
+                }
+                catch
+                {
+                }
+            }
+        }      
+
+        private int FindEmptySocket()
+        {
+            for (int i = 1; i < SocketManager.getMaxConnections(); i++)
+            {
+                if (!SocketManager.activeSockets.ContainsKey(i))
+                {
+                    return i;
+                }
+            }           
+            return 0;
+        }
+    }
+}

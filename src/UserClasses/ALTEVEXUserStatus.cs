@@ -1,0 +1,311 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+using System.Threading;
+
+namespace ALTEVEX.UserClasses
+{
+    /// <summary>
+    /// Holds one visitor's visible statuses, keyed by lowercase status name, and turns them into
+    /// the status text sent to the room.
+    /// </summary>
+    class ALTEVEXUserStatus
+    {
+
+        int HabboID = 0;
+        internal int DrinkID = 0;
+       
+        internal Thread WaveThread;
+        internal Thread DrinkThread;
+        Hashtable Statuss = new Hashtable();
+
+        public ALTEVEXUserStatus(int HabboID)
+        {
+            this.HabboID = HabboID;
+
+
+
+            this.WaveThread = new Thread(WavHab);
+        }
+
+        public override string ToString()
+        {
+        if (Statuss.Count<1) Statuss = new Hashtable(); 	
+            string TMP = "";
+            // Works on a copy so timer threads that add or remove statuses while this runs do not
+            // break the loop over the keys.
+            Hashtable b =(Hashtable)Statuss.Clone();
+            List<string> Lista =new List<string>(); 
+
+              foreach (string s in b.Keys)
+              {Lista.Add(s.ToString());}                  
+
+            //Get all Values - Aquire all statuses.
+
+            for (int i = 0; i < Lista.Count; i++)
+            {
+                            
+                // A status with an empty value is written as its name alone, so "wave" gives
+                // "wave/" while "sit" with "1.0" gives "sit 1.0/".
+                if (b[Lista[i]].ToString() != "")
+                {
+                    TMP = TMP + Lista[i] + " " + b[Lista[i]] + "/";
+                }
+                else
+                    TMP = TMP + Lista[i] + "/";
+
+            }            
+            return TMP;
+        }
+
+        /// <summary>
+        /// Replaces any existing status of this type, then tells the room, unless the visitor is
+        /// walking and the status is not "mv".
+        /// </summary>
+        internal void Add(string StatusType, string Value)
+        {
+
+            //Remove in case its duplicated.
+
+            Remove(StatusType); 
+
+            //Check if its a sit status.
+
+            if (StatusType.ToLower() == "sit")
+            {
+            int a = ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._InnerRoomID;
+
+            int x = ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom.GetInstanceUserValues(a).X;
+            int y = ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom.GetInstanceUserValues(a).Y;
+
+            // A sit request away from a seat is dropped without adding the status or refreshing.
+            if (!ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom._FurnitureManager.IsSeat(x, y))
+            return;
+
+            // Turns head and body to the seat's rotation so the sitting visitor faces the way the
+            // seat does.
+            ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom.GetInstanceUserValues(a).HeadDirection = ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom._RotationCord[x,y];
+            ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom.GetInstanceUserValues(a).BodyDirection = ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom._RotationCord[x,y];
+            }
+
+            // Hashtable.Add throws on a duplicate key, so the earlier Remove has to run first.
+            Statuss.Add(StatusType.ToLower(), Value);
+
+            // While walking, only movement changes are sent at once, so the walk updates are not
+            // flooded by other status changes.
+            if (ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom.GetInstanceUserValues(ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._InnerRoomID).Walking)
+            {
+            if (StatusType.ToLower() == "mv")
+            ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID).RefreshMyStatus();
+            }
+            else
+            {
+            ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID).RefreshMyStatus();
+            }
+        }
+
+        /// <summary>
+        /// Skips the refresh on removal of the old value but still sends one refresh after adding
+        /// the new value.
+        /// </summary>
+        internal void AddNoRefresh(string StatusType, string Value)
+        {
+            RemoveNoRefresh(StatusType);
+            Statuss.Add(StatusType.ToLower(), Value);
+            ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID).RefreshMyStatus();
+        }        
+
+        internal void Remove(string StatusType)
+        {
+            if (Statuss.ContainsKey(StatusType.ToLower()))
+            {
+                Statuss.Remove(StatusType.ToLower());
+
+                if (ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom.GetInstanceUserValues(ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._InnerRoomID).Walking)
+                {
+                    if (StatusType.ToLower() == "mv")
+                        ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID).RefreshMyStatus();
+                }
+                else
+                {
+                    ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID).RefreshMyStatus();
+                }
+            }
+        }
+
+        internal void RemoveNoRefresh(string StatusType)
+        {
+            if (Statuss.ContainsKey(StatusType.ToLower()))
+            {
+                Statuss.Remove(StatusType.ToLower());
+            }
+        }
+
+        internal void Clear()
+        {
+            Statuss.Clear();
+
+            try
+            {
+                (DrinkThread).Abort();
+            }
+            catch
+            {
+            }
+            try
+            {
+                (WaveThread).Abort();
+            }
+            catch
+            { }
+
+            ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID).RefreshMyStatus();
+        }
+
+        // TIMED ADD [TIMED]
+
+        internal delegate void DelegateTimedAdd(string s, int TimeValue);
+
+        /// <summary>
+        /// The removal after TimeValue milliseconds runs on a thread pool thread and does not send
+        /// a refresh, so the status stays visible until another change refreshes it.
+        /// </summary>
+        internal void AddTimed(string StatusType, string Value, int TimeValue)
+        {
+            AddNoRefresh(StatusType, Value);
+
+            DelegateTimedAdd dtd = new DelegateTimedAdd(TimedAddThreaded);
+            IAsyncResult Result = dtd.BeginInvoke(StatusType, TimeValue, null, null);
+        }
+        /// <summary>
+        /// Like AddTimed, but the room is told both when the status is added and when it ends.
+        /// </summary>
+        internal void AddTimedRefresh(string StatusType, string Value, int TimeValue)
+        {
+            Add(StatusType, Value);
+
+            DelegateTimedAdd dtd = new DelegateTimedAdd(TimedAddThreadedRefresh);
+            IAsyncResult Result = dtd.BeginInvoke(StatusType, TimeValue, null, null);
+        }
+
+
+        internal void TimedAddThreaded(string s, int TimeValue)
+        {
+            Thread.Sleep(TimeValue);
+            RemoveNoRefresh(s);
+        }
+        internal void TimedAddThreadedRefresh(string s, int TimeValue)
+        {
+            Thread.Sleep(TimeValue);
+            Remove(s);
+        }
+
+
+
+
+        internal delegate void DelegateDrink(int ID);
+
+        internal void Drink(int ID)
+        {
+            // Any running drink is aborted first, so only one drink loop changes "carryd" and
+            // "drink" at a time.
+            this.DrinkID = ID;
+
+            try
+            {
+                (DrinkThread).Abort();
+            }
+            catch
+            {
+            }
+            DrinkThread = new Thread(Drink2);
+            DrinkThread.Start();
+        }
+
+        /// <summary>
+        /// Each round shows the drink carried, then a sip, then carried again; with TIMES_TO_DRINK
+        /// at 3 that is three sips, and the cup is removed at the end.
+        /// </summary>
+        private void Drink2()
+        {
+                for (int i = 0; i < Settings.TIMES_TO_DRINK; i++)
+                {
+                    Add("carryd", DrinkID.ToString());
+                    Thread.Sleep(Settings.DELAY_BETWEEN_DRINK_SIPS);
+                    RemoveNoRefresh("carryd");
+                    Add("drink", DrinkID.ToString());
+
+                    Thread.Sleep(Settings.TIME_TAKEN_FOR_ONE_SIP);
+                    RemoveNoRefresh("drink");
+                    Add("carryd", DrinkID.ToString());
+
+                }
+                Remove("carryd");
+
+            DrinkID = 0;
+
+        }
+
+        // TIMED ADD REPLACE WITH [TIMED]
+
+        internal delegate void DelegateTimedAddReplaceWith(string s, string Status2, string Value2, int TimeValue);
+
+        internal void AddTimedReplaceWith(string StatusType, string Value, string Status2, string Value2, int TimeValue)
+        {
+            Add(StatusType, Value);
+
+            DelegateTimedAddReplaceWith dtd = new DelegateTimedAddReplaceWith(TimedAddThreadedReplace);
+            IAsyncResult Result = dtd.BeginInvoke(StatusType, Status2, Value2, TimeValue, null, null);
+        }
+
+        /// <summary>
+        /// The first status is removed without a refresh, so the room only sees the switch once the
+        /// replacement is added.
+        /// </summary>
+        internal void TimedAddThreadedReplace(string s, string Status2, string Value2, int TimeValue)
+        {
+            Thread.Sleep(TimeValue);
+            RemoveNoRefresh(s);
+            Add(Status2, Value2);
+        }
+
+
+        internal bool Contains(string StatusType)
+        {
+            // The key is not lowercased here, unlike in Add and Remove, so callers must pass the
+            // lowercase name.
+            if (Statuss.Contains(StatusType))
+                return true;
+            else
+                return false;
+        }
+
+
+
+        /// <summary>
+        /// Restarting the thread begins the one second wave again instead of starting a second wave
+        /// alongside it.
+        /// </summary>
+        internal void Wave()
+        {
+            WaveThread.Abort();
+            WaveThread = new Thread(WavHab);
+            WaveThread.Start();
+        }
+
+        private void WavHab()
+        {
+
+            if (!Statuss.ContainsKey("wave"))
+            {
+                    Statuss.Add("wave", "");
+                    ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID).RefreshMyStatus();
+            }
+
+            // A wave shows for one second.
+            Thread.Sleep(1000);
+            Remove("wave");
+        }
+    }
+}
