@@ -84,6 +84,30 @@ namespace ALTEVEX
             }
         }
 
+        /// <summary>
+        /// Runs a query whose values are ODBC ? placeholders, filled in order from Values; returns
+        /// each row as the text of its columns.
+        /// </summary>
+        internal string[][] RunParameterQuery(string TheQuery, params object[] Values)
+        {
+            OdbcCommand Command = new OdbcCommand(TheQuery, MySQL_Connector);
+            foreach (object Value in Values)
+                Command.Parameters.AddWithValue("", Value);
+
+            ArrayList Rows = new ArrayList();
+            using (OdbcDataReader Reader = Command.ExecuteReader())
+            {
+                while (Reader.Read())
+                {
+                    string[] Row = new string[Reader.FieldCount];
+                    for (int i = 0; i < Reader.FieldCount; i++)
+                        Row[i] = Reader[i].ToString();
+                    Rows.Add(Row);
+                }
+            }
+            return (string[][])Rows.ToArray(typeof(string[]));
+        }
+
         internal string[,] RunSelectStatement(string[] Columns, string Table, string WhereData)
         {
             string TheQuery = "SELECT ";

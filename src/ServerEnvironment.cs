@@ -21,7 +21,14 @@ namespace ALTEVEX
 
             MUS_Server.Sockets.SocketListener.init(1338);
 
-            Console.WindowWidth = 120;
+            try
+            {
+                Console.WindowWidth = 120;
+            }
+            catch (NotSupportedException)
+            {
+                // Mono's terminal driver can't set the window width.
+            }
             Console.WriteLine();
             Console.CursorVisible = false;
             Console.WriteLine(" ##############################################################################\n");

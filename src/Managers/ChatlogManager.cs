@@ -1,5 +1,4 @@
 using System;
-using ALTEVEX.ServerEnvironment;
 using System.Drawing;
 
 namespace ALTEVEX.Managers

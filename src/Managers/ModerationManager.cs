@@ -4,7 +4,6 @@ using ALTEVEX.Debug;
 using ALTEVEX.UserClasses;
 using ALTEVEX.Room;
 using ALTEVEX.Room.Items;
-using ALTEVEX.Pathfinder;
 
 namespace ALTEVEX.Managers
 {

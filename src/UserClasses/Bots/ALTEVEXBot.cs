@@ -29,8 +29,8 @@ namespace ALTEVEX.UserClasses.Bots
         public ALTEVEXBot(int RoomID, string username, string figure, string motto, int x, int y, int BotID, int Direction)
         {
             this._Username = username;
-            this._Figure = motto;
-            this._Motto = figure;
+            this._Figure = figure;
+            this._Motto = motto;
             this.RoomID = RoomID;
             this.X = x;
             this.Y = y;

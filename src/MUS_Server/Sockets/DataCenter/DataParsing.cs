@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using ALTEVEX.ServerEnvironment;
 
 namespace ALTEVEX.MUS_Server.Sockets.DataCenter
 {
