@@ -146,14 +146,14 @@ namespace ALTEVEX.Tests
         public void FigureChangeIsStoredAndSentToUserAndRoom()
         {
             using (TestClient Watcher = TestClient.LogIn("gina"))
-            using (TestClient Client = TestClient.LogIn("carl"))
+            using (TestClient Client = TestClient.LogIn("ivan"))
             {
                 Watcher.Enter(8, 0);
                 Client.Enter(8, 0);
-                TestServer.Mus("POOFhd-999-1\x0002F\x0002new mission\x0002site-carl");
-                Assert.Equal("@E3\x0002carl\x0002hd-999-1\x0002F\x0002new mission\x0002Hch=\x0002HH", Client.Expect("@E"));
-                Assert.Equal("DJ" + TestClient.Num(ALTEVEXUserManager.GetInstance(3)._InnerRoomID) + "hd-999-1\x0002F\x0002new mission\x0002", Watcher.Expect("DJ"));
-                Assert.Equal("hd-999-1", TestServer.Query("SELECT `figure` FROM `users` WHERE `ID` = 3"));
+                TestServer.Mus("POOFhd-999-1\x0002F\x0002new mission\x0002site-ivan");
+                Assert.Equal("@E9\x0002ivan\x0002hd-999-1\x0002F\x0002new mission\x0002Hch=\x0002HH", Client.Expect("@E"));
+                Assert.Equal("DJ" + TestClient.Num(ALTEVEXUserManager.GetInstance(9)._InnerRoomID) + "hd-999-1\x0002F\x0002new mission\x0002", Watcher.Expect("DJ"));
+                Assert.Equal("hd-999-1", TestServer.Query("SELECT `figure` FROM `users` WHERE `ID` = 9"));
             }
         }
     }

@@ -118,11 +118,20 @@ namespace ALTEVEX.Tests
             Socket.Send(System.Text.Encoding.Default.GetBytes(B64(Header.Length + Body.Length, 3) + Header + Body));
         }
 
-        /// <summary>Enters a room and returns the packet that lists its units.</summary>
+        /// <summary>Enters a room that lets the user in; returns its own status line there.</summary>
         internal string Enter(int RoomID, int RoomType)
         {
+            Drain();
             Send("@B", Num(RoomID) + Num(0) + Num(RoomType));
-            return Expect("@\\");
+            Expect("@\\");
+            Expect("@\\");
+            return Expect("@b");
+        }
+
+        /// <summary>Reads away what has been sent so far.</summary>
+        internal void Drain()
+        {
+            Expect("never", 300);
         }
 
         /// <summary>

@@ -14,7 +14,8 @@ INSERT INTO `users` (`ID`, `username`, `figure`, `sex`, `Mission`, `level`, `tic
   (5, 'eve', 'hd-600-5', 'F', '', 1, 'ticket-eve', '', ''),
   (6, 'frank', 'hd-180-6', 'M', '', 1, 'ticket-frank', '', ''),
   (7, 'gina', 'hd-600-7', 'F', '', 1, 'ticket-gina', '', ''),
-  (8, 'hank', 'hd-180-8', 'M', '', 1, 'ticket-hank', '', '');
+  (8, 'hank', 'hd-180-8', 'M', '', 1, 'ticket-hank', '', ''),
+  (9, 'ivan', 'hd-180-9', 'M', '', 1, 'ticket-ivan', '', 'site-ivan');
 INSERT INTO `habbobans` (`HabboID`, `Expire`, `Reason`) VALUES (4, '1/1/2099 12:00:00 AM', 'cheating');
 INSERT INTO `fuserights` (`level`, `fuseright`) VALUES
   (5, 'fuse_kick'), (5, 'fuse_ban'), (5, 'fuse_alert'), (5, 'fuse_enter_locked_rooms');
@@ -32,23 +33,31 @@ INSERT INTO `rooms` (`ID`, `name`, `description`, `ownerid`, `showowner`, `state
   (6, 'Pool deck', 'its other part', 0, 0, 0, 25, 'model_a', '0', '0', 5),
   (7, 'Bots', 'room with a bot', 2, 0, 0, 25, 'model_a', '0', '0', 0),
   (8, 'Chat', 'room to talk in', 2, 0, 0, 25, 'model_a', '0', '0', 0),
-  (9, 'Walks', 'room to walk in', 2, 0, 0, 25, 'model_a', '0', '0', 0);
-INSERT INTO `roomrights` (`roomid`, `userid`) VALUES (1, 2);
+  (9, 'Walks', 'room to walk in', 2, 0, 0, 25, 'model_a', '0', '0', 0),
+  (10, 'Garden', 'one part', 2, 0, 0, 20, 'model_a', '0', '0', 11),
+  (11, 'Garden back', 'other part', 2, 0, 0, 15, 'model_a', '0', '0', 10),
+  (12, 'Items', 'room with furniture', 1, 0, 0, 25, 'model_a', '0', '0', 0),
+  (13, 'Disco', 'room with a dimmer', 1, 0, 0, 25, 'model_a', '0', '0', 0);
+INSERT INTO `roomrights` (`roomid`, `userid`) VALUES (12, 2), (13, 2);
 
 INSERT INTO `furniture` (`ID`, `roomid`, `sprite`, `x`, `y`, `z`, `rotation`, `colour`, `status`, `pathfindvalue`, `length`, `width`) VALUES
   (10, 1, 'chair', 3, 3, 1.5, 4, '0,0,0', '', 1, 1, 1),
-  (11, 1, 'table', 2, 1, 0, 0, '0,0,0', '', -1, 2, 1),
-  (12, 1, 'gate', 4, 4, 0, 0, '0,0,0', 'o', 0, 1, 1),
-  (13, 1, 'present_gen1', 5, 4, 0, 0, '0,0,0', '', -1, 1, 1),
-  (14, 1, 'lamp', 5, 3, 0, 0, '0,0,0', '0', -1, 1, 1),
+  (11, 12, 'table', 2, 1, 0, 0, '0,0,0', '', -1, 2, 1),
+  (12, 12, 'gate', 2, 4, 0, 0, '0,0,0', 'o', 0, 1, 1),
+  (13, 12, 'present_gen1', 5, 4, 0, 0, '0,0,0', '', -1, 1, 1),
+  (14, 12, 'lamp', 5, 3, 0, 0, '0,0,0', '0', -1, 1, 1),
   (20, 9, 'wall', 2, 1, 0, 0, '0,0,0', '', -1, 1, 3),
   (21, 9, 'chair', 4, 2, 1, 2, '0,0,0', '', 1, 1, 1);
 INSERT INTO `posters` (`ID`, `roomid`, `sprite`, `length`, `width`, `custom`, `rotation`) VALUES
   (30, 1, 'roomdimmer', '2', '3', '', 'l'),
   (31, 1, 'poster', '4', '3', '5', 'r'),
-  (32, 1, 'wallsign', '5', '3', '0', 'r');
+  (32, 12, 'wallsign', '5', '3', '0', 'r'),
+  (33, 12, 'poster', '6', '3', '5', 'r'),
+  (34, 12, 'post.it', '7', '3', 'FFFF33', 'r'),
+  (35, 12, 'roomdimmer', '2', '3', '', 'l'),
+  (36, 13, 'roomdimmer', '2', '3', '', 'l');
 INSERT INTO `roomdimmer` (`ItemID`, `On`, `Preset`, `Preset1BG`, `Preset1Hex`, `Preset1Alpha`) VALUES
-  (30, 1, 1, 0, '#000000', 255);
+  (30, 1, 1, 0, '#000000', 255), (35, 1, 1, 0, '#000000', 255), (36, 1, 1, 0, '#000000', 255);
 
 INSERT INTO `bots` (`ID`, `roomid`, `name`, `figure`, `motto`, `x`, `y`, `direction`) VALUES
   (1, 7, 'Waiter', 'hd-180-9', 'at your service', 3, 3, 4);
