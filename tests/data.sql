@@ -15,7 +15,8 @@ INSERT INTO `users` (`ID`, `username`, `figure`, `sex`, `Mission`, `level`, `tic
   (6, 'frank', 'hd-180-6', 'M', '', 1, 'ticket-frank', '', ''),
   (7, 'gina', 'hd-600-7', 'F', '', 1, 'ticket-gina', '', ''),
   (8, 'hank', 'hd-180-8', 'M', '', 1, 'ticket-hank', '', ''),
-  (9, 'ivan', 'hd-180-9', 'M', '', 1, 'ticket-ivan', '', 'site-ivan');
+  (9, 'ivan', 'hd-180-9', 'M', '', 1, 'ticket-ivan', '', 'site-ivan'),
+  (10, 'dave', 'hd-180-10', 'M', '', 1, 'ticket-dave', '', '');
 INSERT INTO `habbobans` (`HabboID`, `Expire`, `Reason`) VALUES (4, '1/1/2099 12:00:00 AM', 'cheating');
 INSERT INTO `fuserights` (`level`, `fuseright`) VALUES
   (5, 'fuse_kick'), (5, 'fuse_ban'), (5, 'fuse_alert'), (5, 'fuse_enter_locked_rooms');
