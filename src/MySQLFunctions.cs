@@ -95,15 +95,23 @@ namespace ALTEVEX
                 Command.Parameters.AddWithValue("", Value);
 
             ArrayList Rows = new ArrayList();
-            using (OdbcDataReader Reader = Command.ExecuteReader())
+            try
             {
-                while (Reader.Read())
+                using (OdbcDataReader Reader = Command.ExecuteReader())
                 {
-                    string[] Row = new string[Reader.FieldCount];
-                    for (int i = 0; i < Reader.FieldCount; i++)
-                        Row[i] = Reader[i].ToString();
-                    Rows.Add(Row);
+                    while (Reader.Read())
+                    {
+                        string[] Row = new string[Reader.FieldCount];
+                        for (int i = 0; i < Reader.FieldCount; i++)
+                            Row[i] = Reader[i].ToString();
+                        Rows.Add(Row);
+                    }
                 }
+            }
+            catch (InvalidOperationException)
+            {
+                Connect();
+                return RunParameterQuery(TheQuery, Values);
             }
             return (string[][])Rows.ToArray(typeof(string[]));
         }

@@ -40,7 +40,7 @@ namespace ALTEVEX.Tests
             using (TestClient Admin = TestClient.LogIn("admin"))
             using (TestClient Client = TestClient.LogIn("bob"))
             {
-                foreach (int RoomID in new int[] { 1, 7, 8, 9, 12 })
+                foreach (int RoomID in new int[] { 1, 8, 9, 12, 13 })
                 {
                     Loader.Enter(RoomID, 0);
                 }

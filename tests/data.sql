@@ -56,7 +56,8 @@ INSERT INTO `posters` (`ID`, `roomid`, `sprite`, `length`, `width`, `custom`, `r
   (33, 12, 'poster', '6', '3', '5', 'r'),
   (34, 12, 'post.it', '7', '3', 'FFFF33', 'r'),
   (35, 12, 'roomdimmer', '2', '3', '', 'l'),
-  (36, 13, 'roomdimmer', '2', '3', '', 'l');
+  (36, 13, 'roomdimmer', '2', '3', '', 'l'),
+  (37, 12, 'poster', '8', '3', '7', 'r');
 INSERT INTO `roomdimmer` (`ItemID`, `On`, `Preset`, `Preset1BG`, `Preset1Hex`, `Preset1Alpha`) VALUES
   (30, 1, 1, 0, '#000000', 255), (35, 1, 1, 0, '#000000', 255), (36, 1, 1, 0, '#000000', 255);
 
