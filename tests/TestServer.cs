@@ -54,10 +54,10 @@ namespace ALTEVEX.Tests
             }
         }
 
-        /// <summary>Waits up to five seconds for Condition.</summary>
-        internal static bool WaitFor(Func<bool> Condition)
+        /// <summary>Waits up to Seconds for Condition.</summary>
+        internal static bool WaitFor(Func<bool> Condition, int Seconds = 5)
         {
-            for (int i = 0; i < 50 && !Condition(); i++)
+            for (int i = 0; i < Seconds * 10 && !Condition(); i++)
             {
                 Thread.Sleep(100);
             }
