@@ -5,4 +5,4 @@ set -e
 cd "$(dirname "$0")"
 dotnet build Server.Tests.csproj -v q -nologo
 mysql -uroot < data.sql
-mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" bin/Debug/net48/Server.Tests.dll "$@"
+mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" bin/Debug/net48/Server.Tests.dll "$@"

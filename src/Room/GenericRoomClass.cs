@@ -171,8 +171,8 @@ namespace ALTEVEX.Room
             RoomUserValues User = GetInstanceUserValues(InnerID);
             if (User != null)
             {
-                ALTEVEXUser Habbo = User._UserClass;
-                return "i:" + InnerID + "\ra:" + Habbo._HabboID + "\rn:" + Habbo._Username + "\rf:" + Habbo._Figure + "\rs:" + Habbo._Sex + "\rl:" + User.X + " " + User.Y + " " + User.Height + "\rc:" + Habbo._Mission + "\r";
+                ALTEVEXUser Person = User._UserClass;
+                return "i:" + InnerID + "\ra:" + Person._HabboID + "\rn:" + Person._Username + "\rf:" + Person._Figure + "\rs:" + Person._Sex + "\rl:" + User.X + " " + User.Y + " " + User.Height + "\rc:" + Person._Mission + "\r";
             }
             ALTEVEXBot Bot = (ALTEVEXBot)_Bots[InnerID];
             return "i:" + InnerID + "\ra:-1\rn:" + Bot._Username + "\rf:" + Bot._Figure + "\rl:" + Bot.X + " " + Bot.Y + " " + Bot.Height + "\rc:" + Bot._Motto + "\r";
