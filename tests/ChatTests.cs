@@ -65,6 +65,7 @@ namespace ALTEVEX.Tests
         {
             using (TestClient Moderator = TestClient.LogIn("admin"))
             using (TestClient Target = TestClient.LogIn("dave"))
+            try
             {
                 Moderator.Enter(8, 0);
                 Moderator.Send("@t", TestClient.Str(":ban dave 2 bad words"));
@@ -74,7 +75,10 @@ namespace ALTEVEX.Tests
                 Assert.Equal("bad words", TestServer.Query("SELECT `Reason` FROM `habbobans` WHERE `HabboID` = 10"));
                 Assert.True(TestServer.WaitFor(() => TestServer.Query("SELECT `HabboID/Username` FROM `moderationlogs` WHERE `Type` = 'ban'") == "10"));
             }
-            TestServer.Query("DELETE FROM `habbobans` WHERE `HabboID` = 10");
+            finally
+            {
+                TestServer.Query("DELETE FROM `habbobans` WHERE `HabboID` = 10");
+            }
         }
 
         [Fact]

@@ -83,6 +83,7 @@ namespace ALTEVEX.Tests
         public void OnlineCountIsWrittenOnlyWhenItChanges()
         {
             Func<bool> Written = () => TestServer.Query("SELECT `value` FROM `static` WHERE `name` = 'Online_Users'") == ALTEVEXUserManager.activeUserClasses.Count.ToString();
+            Assert.True(TestServer.WaitFor(() => ALTEVEXUserManager.activeUserClasses.Count == 0));
             Settings.UPDATE_MYSQL_USERCOUNT = 0;
             Thread Count = new Thread(ServerEnvironment.Access.ThreadedUpdateMySQLUserCount);
             Count.Start();

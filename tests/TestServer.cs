@@ -1,4 +1,5 @@
 using System;
+using System.Data.Odbc;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -19,11 +20,16 @@ namespace ALTEVEX.Tests
     {
         internal const int MusPort = 1339;
 
+        /// <summary>The tests' own connection, so that their queries don't share the server's.</summary>
+        static OdbcConnection Connection;
+
         static TestServer()
         {
             ServerEnvironment.Encoding = new HabboEncoding();
             ServerEnvironment.Access = new AccessControl();
-            ServerEnvironment.MySQL = new MySQLFunctions();
+            MySQLFunctions MySQL = ServerEnvironment.MySQL = new MySQLFunctions();
+            Connection = new OdbcConnection("DRIVER={MySQL ODBC 5.1 Driver};SERVER=" + MySQL.MySQL_IP + ";PORT=" + MySQL.MySQL_Port + ";DATABASE=" + MySQL.MySQL_DB + ";UID=" + MySQL.MySQL_Username + ";PWD=" + MySQL.MySQL_Password);
+            Connection.Open();
             Settings.MAXIMUM_CONNECTIONS = 100;
             Settings.MAXIMUM_ALLOWED_DELAY_BETWEEN_MSGS = 5;
             Settings.SERVER_PORT = 30001;
@@ -38,10 +44,19 @@ namespace ALTEVEX.Tests
         {
         }
 
+        /// <summary>The first column of the first row, or null.</summary>
         internal static string Query(string TheQuery, params object[] Values)
         {
-            string[][] Rows = ServerEnvironment.MySQL.RunParameterQuery(TheQuery, Values);
-            return Rows.Length == 0 ? null : Rows[0][0];
+            lock (Connection)
+            {
+                OdbcCommand Command = new OdbcCommand(TheQuery, Connection);
+                foreach (object Value in Values)
+                {
+                    Command.Parameters.AddWithValue("", Value);
+                }
+                object Result = Command.ExecuteScalar();
+                return Result == null ? null : Result.ToString();
+            }
         }
 
         /// <summary>Sends one housekeeping command and waits until the server has closed it.</summary>

@@ -82,7 +82,8 @@ namespace ALTEVEX.UserClasses
         {
             try { _MySocket.Close(); }
             catch { }
-            if (_MyRoom != null) { _MyRoom.Leave(_InnerRoomID); }
+            try { if (_MyRoom != null) { _MyRoom.Leave(_InnerRoomID); } }
+            catch (Exception e) { Log.Error(e); }
             ALTEVEXUserManager.activeSockets.Remove(_MySocketID);
             if (ALTEVEXUserManager.activeUserClasses[_HabboID] == this) { ALTEVEXUserManager.activeUserClasses.Remove(_HabboID); }
             SocketManager.activeSockets.Remove(_MySocketID);
@@ -173,7 +174,8 @@ namespace ALTEVEX.UserClasses
                             {
                                 _Rights.Add(Right[0]);
                             }
-                            ALTEVEXUserManager.activeUserClasses[_HabboID] = this;
+                            if (ServerEnvironment.Access.GetIsUserLoggedIn(_HabboID)) { ALTEVEXUserManager.GetInstance(_HabboID).DropConnection(false); }
+                            ALTEVEXUserManager.activeUserClasses.Add(_HabboID, this);
                             _Status = new ALTEVEXUserStatus(_HabboID);
                             createMessage("@E" + _HabboID + "\x0002" + _Username + "\x0002" + _Figure + "\x0002" + _Sex + "\x0002" + _Mission + "\x0002Hch=" + _SwimFigure + "\x0002H" + ServerEnvironment.Encoding.encodeVL64(_GameTickets));
                             break;
