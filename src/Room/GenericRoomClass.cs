@@ -337,8 +337,9 @@ namespace ALTEVEX.Room
             {
                 string Cords = _Random.Next(0, 50) == 0 ? Bot.GetRandomWalkCords() : "";
                 if (Cords == "") { return; }
-                Bot.GoalX = int.Parse(Cords.Split(' ')[0]);
-                Bot.GoalY = int.Parse(Cords.Split(' ')[1]);
+                string[] Goal = Cords.Split(' ');
+                Bot.GoalX = int.Parse(Goal[0]);
+                Bot.GoalY = int.Parse(Goal[1]);
             }
             int[] Next = Pathfinder.ReturnNextStep(Bot.X, Bot.Y, Bot.GoalX, Bot.GoalY, _aStarInputMap, _HeightMap);
             if (Next == null)

@@ -291,20 +291,23 @@ namespace ALTEVEX.UserClasses
         private void Chat(string Type, string Header, string Text)
         {
             if (Text.StartsWith(":") && ModerationCommand(Text)) { return; }
+            int TargetID = -1;
             if (Type == "whisper")
             {
                 string[] Parts = Text.Split(new char[] { ' ' }, 2);
                 Text = Parts.Length > 1 ? Parts[1] : "";
-                int TargetID = ServerEnvironment.Access.GetUserID(Parts[0]);
-                if (ServerEnvironment.Access.GetIsUserLoggedIn(TargetID) && ALTEVEXUserManager.GetInstance(TargetID)._MyRoom == _MyRoom)
-                {
-                    ALTEVEXUserManager.GetInstance(TargetID).createMessage(Header + ServerEnvironment.Encoding.encodeVL64(_InnerRoomID) + Text + (char)2);
-                }
-                createMessage(Header + ServerEnvironment.Encoding.encodeVL64(_InnerRoomID) + Text + (char)2);
+                TargetID = ServerEnvironment.Access.GetUserID(Parts[0]);
+            }
+            string Packet = Header + ServerEnvironment.Encoding.encodeVL64(_InnerRoomID) + Text + (char)2;
+            if (Type != "whisper")
+            {
+                _MyRoom.createMessage(Packet);
             }
             else
             {
-                _MyRoom.createMessage(Header + ServerEnvironment.Encoding.encodeVL64(_InnerRoomID) + Text + (char)2);
+                ALTEVEXUser Target = ServerEnvironment.Access.GetIsUserLoggedIn(TargetID) ? ALTEVEXUserManager.GetInstance(TargetID) : null;
+                if (Target != null && Target._MyRoom == _MyRoom) { Target.createMessage(Packet); }
+                createMessage(Packet);
             }
             ChatlogManager.AddToLog(_Username, Type, Text, _MyRoom._RoomID);
         }
@@ -323,8 +326,8 @@ namespace ALTEVEX.UserClasses
                 case ":kick":
                     {
                         int TargetID = ServerEnvironment.Access.GetUserID(Name);
-                        if (!ServerEnvironment.Access.GetIsUserLoggedIn(TargetID) || ALTEVEXUserManager.GetInstance(TargetID)._MyRoom == null) { return true; }
-                        ALTEVEXUser Target = ALTEVEXUserManager.GetInstance(TargetID);
+                        ALTEVEXUser Target = ServerEnvironment.Access.GetIsUserLoggedIn(TargetID) ? ALTEVEXUserManager.GetInstance(TargetID) : null;
+                        if (Target == null || Target._MyRoom == null) { return true; }
                         Target._MyRoom.KickUser(Target._InnerRoomID, Parts[2]);
                         ModerationManager.AddTask(_HabboID, Name, "kick", ServerEnvironment.MySQL.MySQLProof(Parts[2]));
                         return true;
