@@ -84,6 +84,7 @@ namespace ALTEVEX.Tests
         {
             Func<bool> Written = () => TestServer.Query("SELECT `value` FROM `static` WHERE `name` = 'Online_Users'") == ALTEVEXUserManager.activeUserClasses.Count.ToString();
             Assert.True(TestServer.WaitFor(() => ALTEVEXUserManager.activeUserClasses.Count == 0));
+            TestServer.Query("UPDATE `static` SET `value` = '-1' WHERE `name` = 'Online_Users'");
             Settings.UPDATE_MYSQL_USERCOUNT = 0;
             Thread Count = new Thread(ServerEnvironment.Access.ThreadedUpdateMySQLUserCount);
             Count.Start();
