@@ -82,6 +82,35 @@ namespace ALTEVEX.Tests
         }
 
         [Fact]
+        public void FullServerClosesANewClientAndAcceptsAgainWhenASlotFrees()
+        {
+            Assert.True(TestServer.WaitFor(() => SocketManager.activeSockets.Count == 0));
+            Settings.MAXIMUM_CONNECTIONS = 3;
+            try
+            {
+                using (TestClient First = new TestClient())
+                using (TestClient Second = new TestClient())
+                using (TestClient Rejected = new TestClient())
+                {
+                    Assert.NotNull(First.Expect("@@"));
+                    Assert.NotNull(Second.Expect("@@"));
+                    Assert.Null(Rejected.Expect("@@"));
+                    Assert.True(Rejected.Closed);
+                    First.Dispose();
+                    Assert.True(TestServer.WaitFor(() => SocketManager.activeSockets.Count == 1));
+                    using (TestClient Next = new TestClient())
+                    {
+                        Assert.NotNull(Next.Expect("@@"));
+                    }
+                }
+            }
+            finally
+            {
+                Settings.MAXIMUM_CONNECTIONS = 100;
+            }
+        }
+
+        [Fact]
         public void HousekeepingAlertReachesTheUserOnlyWithAValidKey()
         {
             using (TestClient Client = TestClient.LogIn("bob"))

@@ -31,6 +31,8 @@ namespace ALTEVEX.Sockets
             if (Placement == 0)
             {
                 Log.ConsoleWriteLine("Connection rejected - no free sockets");
+                s_Listener.EndAccept(syncc).Close();
+                s_Listener.BeginAccept(new AsyncCallback(sListener_ConnectionRequest), null);
             }
             else
             {
