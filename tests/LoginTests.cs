@@ -84,8 +84,14 @@ namespace ALTEVEX.Tests
         [Fact]
         public void FullServerClosesANewClientAndAcceptsAgainWhenASlotFrees()
         {
-            Assert.True(TestServer.WaitFor(() => SocketManager.activeSockets.Count == 0));
-            Settings.MAXIMUM_CONNECTIONS = 3;
+            // Two free slots below the limit, whatever slots other tests' connections still hold.
+            TestServer.WaitFor(() => SocketManager.activeSockets.Count == 0, 2);
+            int Limit = 1;
+            for (int Free = 0; Free < 2; Limit++)
+            {
+                if (!SocketManager.activeSockets.ContainsKey(Limit)) { Free++; }
+            }
+            Settings.MAXIMUM_CONNECTIONS = Limit;
             try
             {
                 using (TestClient First = new TestClient())
@@ -96,8 +102,9 @@ namespace ALTEVEX.Tests
                     Assert.NotNull(Second.Expect("@@"));
                     Assert.Null(Rejected.Expect("@@"));
                     Assert.True(Rejected.Closed);
+                    int Held = SocketManager.activeSockets.Count;
                     First.Dispose();
-                    Assert.True(TestServer.WaitFor(() => SocketManager.activeSockets.Count == 1));
+                    Assert.True(TestServer.WaitFor(() => SocketManager.activeSockets.Count < Held));
                     using (TestClient Next = new TestClient())
                     {
                         Assert.NotNull(Next.Expect("@@"));
