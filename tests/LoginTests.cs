@@ -68,6 +68,7 @@ namespace ALTEVEX.Tests
             TestClient Other = TestClient.LogIn("hank");
             Other.Enter(8, 0);
             int SocketID = ALTEVEXUserManager.GetInstance(8)._MySocketID;
+            Assert.Same(ALTEVEXUserManager.GetInstance(8)._MySocket, SocketManager.GetInstance(SocketID));
             using (TestClient Client = TestClient.LogIn("gina"))
             {
                 Client.Enter(8, 0);
@@ -125,6 +126,9 @@ namespace ALTEVEX.Tests
                 TestServer.Mus("ALRT\x00022\x0002wrong key\x0002no-such-key");
                 TestServer.Mus("ALRT\x00022\x0002hello bob\x0002hk-admin");
                 Assert.Equal("BKhello bob", Client.Expect("BK"));
+                // Words of 60 characters or more are cut into lines of 60, none lost or repeated.
+                TestServer.Mus("ALRT\x00022\x0002" + new string('A', 60) + "EEEEEEEEEE " + new string('B', 60) + new string('C', 60) + "DDDDDDDDDD\x0002hk-admin");
+                Assert.Equal("BK" + new string('A', 60) + "\rEEEEEEEEEE " + new string('B', 60) + "\r" + new string('C', 60) + "\rDDDDDDDDDD", Client.Expect("BK"));
             }
         }
 

@@ -37,17 +37,19 @@ namespace ALTEVEX.Sockets
             else
             {
                 Log.ConsoleWriteLine("Connection accepted");
-                SocketManager.activeSockets.Add(Placement, s_Worker[Placement]);
                 s_Worker[Placement] = s_Listener.EndAccept(syncc);
+                SocketManager.activeSockets.Add(Placement, s_Worker[Placement]);
                 try
                 {
                     ALTEVEXUser ALTEVEX_Worker = new ALTEVEXUser(s_Worker[Placement], Placement);
-                    s_Listener.BeginAccept(new AsyncCallback(sListener_ConnectionRequest), null);
                     ALTEVEX_Worker = null;
                 }
                 catch
                 {
+                    SocketManager.activeSockets.Remove(Placement);
+                    s_Worker[Placement].Close();
                 }
+                s_Listener.BeginAccept(new AsyncCallback(sListener_ConnectionRequest), null);
             }
         }      
 

@@ -15,13 +15,13 @@ namespace ALTEVEX.MUS_Server.Sockets.DataCenter
                 if (Parts[i1].Length >= SingleLine.Length + LineLength)
                 {
                     string[] LParts = new string[Parts[i1].Length / LineLength];
-                    for (int i2 = 1; i2 < Parts[i1].Length / LineLength; i2++)
+                    for (int i2 = 0; i2 < Parts[i1].Length / LineLength; i2++)
                     {
                         LParts[i2] = Parts[i1].Substring(i2 * LineLength, LineLength);
                         Result = Result + LParts[i2] + "\r";
 
                     }
-                    Parts[i1] = Parts[i1].Substring(LineLength, LineLength);
+                    Parts[i1] = Parts[i1].Substring(LParts.Length * LineLength);
                 }
                 Result = Result + Parts[i1] + " ";
                 SingleLine = SingleLine + Parts[i1] + " ";
