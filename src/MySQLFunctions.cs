@@ -70,17 +70,20 @@ namespace ALTEVEX
                 Connect();
                 return RunMySQLQuery(TheQuery, ColumnName);
             }
-            catch (OdbcException)
+            catch (OdbcException e)
             {
+                Log.Error(e);
                 return new String[0];
             }
-            catch
+            catch (Exception e)
             {
+                Log.Error(e);
                 return new String[0];
             }
             finally
             {
-                MySQL_Data_Reader.Close();
+                if (MySQL_Data_Reader != null)
+                    MySQL_Data_Reader.Close();
             }
         }
 
@@ -148,14 +151,15 @@ namespace ALTEVEX
 
             int RowID = 0;
 
-            while (MySQL_Data_Reader.Read())
+            while (RowID < rows && MySQL_Data_Reader.Read())
             {
                 for (int i = 0; i < MySQL_Data_Reader.FieldCount; i++)
                 {
-                    Results[RowID, i] = MySQL_Data_Reader.GetString(i);
+                    Results[RowID, i] = MySQL_Data_Reader[i].ToString();
                 }
                 RowID++;
             }           
+            MySQL_Data_Reader.Close();
 
             return Results;
         }
@@ -181,7 +185,8 @@ namespace ALTEVEX
             }
             finally
             {
-                MySQL_Data_Reader.Close();
+                if (MySQL_Data_Reader != null)
+                    MySQL_Data_Reader.Close();
             }
 
         }
@@ -253,7 +258,7 @@ namespace ALTEVEX
                 catch (InvalidOperationException)
                 {
                     Connect();
-                    return true;
+                    return QueryExists(TheQuery, ColumnName);
                 }
                 catch
                 {
@@ -290,7 +295,9 @@ namespace ALTEVEX
                 return CountRows(field, table);
             }
           
-            return int.Parse(MySQL_Data_Reader[0].ToString());
+            int Count = int.Parse(MySQL_Data_Reader[0].ToString());
+            MySQL_Data_Reader.Close();
+            return Count;
         }
         internal int CountRows(string field, string table, string Where)
         {
@@ -307,7 +314,9 @@ namespace ALTEVEX
                 return CountRows(field, table, Where);
             }
 
-            return int.Parse(MySQL_Data_Reader[0].ToString());
+            int Count = int.Parse(MySQL_Data_Reader[0].ToString());
+            MySQL_Data_Reader.Close();
+            return Count;
         }
         
         internal string RunMySQLQuery(string TheQuery, string ColumnName, char ChrBetweenResults)
@@ -336,7 +345,8 @@ namespace ALTEVEX
             }
             finally
             {
-                MySQL_Data_Reader.Close();
+                if (MySQL_Data_Reader != null)
+                    MySQL_Data_Reader.Close();
             }
         }
     }

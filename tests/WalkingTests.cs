@@ -96,6 +96,8 @@ namespace ALTEVEX.Tests
                 Client.Send("@B", Num(7) + Num(0) + Num(0));
                 Assert.Equal("@\\i:1\ra:-1\rn:Waiter\rf:hd-180-9\rl:3 3 0\rc:at your service\r", Client.Expect("@\\"));
                 Assert.NotNull(Client.Expect("@b1 5,4,0,4,4/\r", 40000));
+                TestServer.Query("INSERT INTO `moderationlogs` (`ModID`, `Type`, `Value`) VALUES (99, 'note', '')");
+                Assert.Equal("", ServerEnvironment.MySQL.RunSelectStatement(new string[] { "HabboID/Username" }, "moderationlogs", "`ModID` = 99")[0, 0]);
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 
 namespace ALTEVEX.Debug
 {
@@ -17,7 +18,7 @@ namespace ALTEVEX.Debug
         static LogConsoleOutputFlags OutputFlag;
         static LogImportanceFlags MinimumImportanceFlag;
 
-        static bool AlreadyWriting = false;
+        static int AlreadyWriting = 0;
 
         /// <summary>
         /// Each setter echoes the new value straight to the console, bypassing its own filters.
@@ -64,8 +65,8 @@ namespace ALTEVEX.Debug
         }
 
         /// <summary>
-        /// The console shows only the message while the file gets only the stack trace, which is
-        /// null for an exception never thrown.
+        /// The console shows only the message while the file gets the exception's type, message
+        /// and stack trace.
         /// </summary>
         internal static void Error(Exception ex)
         {
@@ -81,7 +82,7 @@ namespace ALTEVEX.Debug
                 if (LogLevelFlag == LogLevelFlags.TextFile || LogLevelFlag == LogLevelFlags.Both)
                 {
                     TextWriter tw = new StreamWriter("./Log.txt", true);
-                    tw.WriteLine("##ERROR " + DateTime.Now + " : " + ex.StackTrace);
+                    tw.WriteLine("##ERROR " + DateTime.Now + " : " + ex);
                     tw.Close();
                 }
             }
@@ -164,9 +165,8 @@ namespace ALTEVEX.Debug
                 if (OutputFlag == LogConsoleOutputFlags.All || OutputFlag == LogConsoleOutputFlags.Normal)
                 {
                     // Busy-waits until no other write holds the flag; the check and the set are
-                    // separate steps, so two threads can both pass.
-                    while (AlreadyWriting) { }
-                    AlreadyWriting = true;
+                    // one step, so only one thread passes.
+                    while (Interlocked.CompareExchange(ref AlreadyWriting, 1, 0) != 0) { }
                     
                     Console.Write(" [" + DateTime.Now + "] :: ");
 
@@ -179,7 +179,7 @@ namespace ALTEVEX.Debug
                     Console.ForegroundColor = ConsoleColor.Gray;
                     Console.WriteLine(" - \"" + output + "\"");
 
-                    AlreadyWriting = false;
+                    Interlocked.Exchange(ref AlreadyWriting, 0);
                 }
             }
         }
@@ -196,8 +196,7 @@ namespace ALTEVEX.Debug
             {
                 if (OutputFlag == LogConsoleOutputFlags.All || OutputFlag == LogConsoleOutputFlags.Normal)
                 {
-                    while (AlreadyWriting) { }
-                    AlreadyWriting = true;
+                    while (Interlocked.CompareExchange(ref AlreadyWriting, 1, 0) != 0) { }
                     
                     Console.Write(" [" + DateTime.Now + "] :: ");
 
@@ -208,7 +207,7 @@ namespace ALTEVEX.Debug
                     Console.ForegroundColor = ConsoleColor.Gray;
                     Console.WriteLine(" - \"" + output + "\"");
 
-                    AlreadyWriting = false;
+                    Interlocked.Exchange(ref AlreadyWriting, 0);
                 }
             }
         }
@@ -222,8 +221,7 @@ namespace ALTEVEX.Debug
             {
                 if (OutputFlag == LogConsoleOutputFlags.All || OutputFlag == LogConsoleOutputFlags.Normal)
                 {
-                    while (AlreadyWriting) { }
-                    AlreadyWriting = true;
+                    while (Interlocked.CompareExchange(ref AlreadyWriting, 1, 0) != 0) { }
                     
                     // ConsoleWrite leaves the line open, so the next output continues on the same
                     // line.
@@ -236,7 +234,7 @@ namespace ALTEVEX.Debug
                     Console.ForegroundColor = ConsoleColor.Gray;
                     Console.Write(" - \"" + output + "\"");
 
-                    AlreadyWriting = false;
+                    Interlocked.Exchange(ref AlreadyWriting, 0);
                 }
             }
         }
@@ -252,8 +250,7 @@ namespace ALTEVEX.Debug
             {
                 if (OutputFlag == LogConsoleOutputFlags.All || OutputFlag == LogConsoleOutputFlags.Normal)
                 {
-                    while (AlreadyWriting) { }
-                    AlreadyWriting = true;
+                    while (Interlocked.CompareExchange(ref AlreadyWriting, 1, 0) != 0) { }
                     
                     Console.Write(" [" + DateTime.Now + "] :: ");
 
@@ -264,7 +261,7 @@ namespace ALTEVEX.Debug
                     Console.ForegroundColor = ConsoleColor.Gray;
                     Console.Write(" - \"" + output + "\"");
 
-                    AlreadyWriting = false;
+                    Interlocked.Exchange(ref AlreadyWriting, 0);
                 }
             }
         }
