@@ -38,6 +38,8 @@ namespace ALTEVEX.Tests
                 Assert.Matches("^\\[\\w+ [\\d:]+\\]  <i><span style=\"color: #[0-9A-F]{6}\"><strong>bob</strong></span> Whispered: psst</i><br />", Log);
                 Assert.Contains("\">bob</span> Shouted: HEY</strong><br />", Log);
                 Assert.Contains("<strong>bob</strong></span> Said: hello &lt;all&gt;<br />", Log);
+                MySQLFunctions.MySQL_Connector.Close();
+                Assert.False(ServerEnvironment.MySQL.QueryExists("SELECT `RoomID` FROM `chatlogs` WHERE `RoomID` = -1", "RoomID"));
             }
         }
 
@@ -95,6 +97,7 @@ namespace ALTEVEX.Tests
                 Assert.Equal("@X" + Inner(2) + ":kick carl no right\x0002", Target.Expect("@X"));
                 Moderator.Send("@t", TestClient.Str(":kick nobody gone"));
                 Moderator.Send("@t", TestClient.Str(":alert nobody hi"));
+                Moderator.Send("@t", TestClient.Str(":alert dave hi"));
                 Moderator.Send("@t", TestClient.Str(":ban nobody 1 gone"));
                 Assert.Null(Target.Expect("BK", 1000));
                 Assert.NotNull(ALTEVEXUserManager.GetInstance(3)._MyRoom);

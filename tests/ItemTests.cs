@@ -85,7 +85,8 @@ namespace ALTEVEX.Tests
                 Bob.Send("AB", Num(33) + Num(9));
                 Bob.Send("AB", Num(34) + Num(9));
                 Bob.Send("AB", Num(32) + Num(5));
-                Assert.Equal("AU32\t\t:w=3 l=5 r\t5", Bob.Expect("AU"));
+                Assert.Equal("AU32\twallsign\t\t:w=3 l=5 r\t5", Bob.Expect("AU"));
+                RoomManager.GetInstance(12)._PosterManager.SignPoster(99, 5);
                 Assert.Equal("5", TestServer.Query("SELECT `custom` FROM `posters` WHERE `ID` = 32"));
                 Assert.Equal("5", TestServer.Query("SELECT `custom` FROM `posters` WHERE `ID` = 33"));
             }

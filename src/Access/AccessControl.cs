@@ -177,8 +177,7 @@ namespace ALTEVEX.Access
             try
             {
                 Int32 habId = Int32.Parse(ServerEnvironment.MySQL.RunMySQLQueryFirstResult("SELECT `ID` FROM `users` WHERE lower(`username`) = lower('" + (ServerEnvironment.MySQL.MySQLProof(Username)) + "')", "ID"));
-                SendToUser(TheData, habId);
-                return true;
+                return SendToUser(TheData, habId);
             }
             catch { return false; }
         }

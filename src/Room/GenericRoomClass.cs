@@ -160,7 +160,7 @@ namespace ALTEVEX.Room
             RoomUserValues User = GetInstanceUserValues(InnerID);
             if (User != null)
             {
-                return InnerID + " " + User.X + "," + User.Y + "," + User.Height + "," + User.HeadDirection + "," + User.BodyDirection + "/" + User._UserClass._Status + "\r";
+                return InnerID + " " + User.X + "," + User.Y + "," + User.Height.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + User.HeadDirection + "," + User.BodyDirection + "/" + User._UserClass._Status + "\r";
             }
             ALTEVEXBot Bot = (ALTEVEXBot)_Bots[InnerID];
             return Bot == null ? "" : InnerID + " " + Bot.X + "," + Bot.Y + "," + Bot.Height + "," + Bot._Direction + "," + Bot._Direction + "/" + Bot._Status + "\r";
@@ -172,7 +172,7 @@ namespace ALTEVEX.Room
             if (User != null)
             {
                 ALTEVEXUser Person = User._UserClass;
-                return "i:" + InnerID + "\ra:" + Person._HabboID + "\rn:" + Person._Username + "\rf:" + Person._Figure + "\rs:" + Person._Sex + "\rl:" + User.X + " " + User.Y + " " + User.Height + "\rc:" + Person._Mission + "\r";
+                return "i:" + InnerID + "\ra:" + Person._HabboID + "\rn:" + Person._Username + "\rf:" + Person._Figure + "\rs:" + Person._Sex + "\rl:" + User.X + " " + User.Y + " " + User.Height.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\rc:" + Person._Mission + "\r";
             }
             ALTEVEXBot Bot = (ALTEVEXBot)_Bots[InnerID];
             return "i:" + InnerID + "\ra:-1\rn:" + Bot._Username + "\rf:" + Bot._Figure + "\rl:" + Bot.X + " " + Bot.Y + " " + Bot.Height + "\rc:" + Bot._Motto + "\r";
@@ -306,7 +306,7 @@ namespace ALTEVEX.Room
             ALTEVEXUserStatus Status = User._UserClass._Status;
             if (User.X == User.GoalX && User.Y == User.GoalY)
             {
-                if (_PathfindValues[User.X, User.Y] == 1 && !Status.Contains("sit")) { Status.Add("sit", _ItemHeight[User.X, User.Y].ToString()); }
+                if (_PathfindValues[User.X, User.Y] == 1 && !Status.Contains("sit")) { Status.Add("sit", _ItemHeight[User.X, User.Y].ToString(System.Globalization.CultureInfo.InvariantCulture)); }
                 return;
             }
             int[] Next = Pathfinder.ReturnNextStep(User.X, User.Y, User.GoalX, User.GoalY, _aStarInputMap, _HeightMap);

@@ -18,7 +18,7 @@ namespace ALTEVEX.UserClasses
        
         internal Thread WaveThread;
         internal Thread DrinkThread;
-        Hashtable Statuss = new Hashtable();
+        Hashtable Statuss = Hashtable.Synchronized(new Hashtable());
 
         public ALTEVEXUserStatus(int HabboID)
         {
@@ -31,7 +31,7 @@ namespace ALTEVEX.UserClasses
 
         public override string ToString()
         {
-        if (Statuss.Count<1) Statuss = new Hashtable(); 	
+        if (Statuss.Count<1) Statuss = Hashtable.Synchronized(new Hashtable()); 	
             string TMP = "";
             // Works on a copy so timer threads that add or remove statuses while this runs do not
             // break the loop over the keys.
@@ -89,8 +89,8 @@ namespace ALTEVEX.UserClasses
             ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom.GetInstanceUserValues(a).BodyDirection = ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom._RotationCord[x,y];
             }
 
-            // Hashtable.Add throws on a duplicate key, so the earlier Remove has to run first.
-            Statuss.Add(StatusType.ToLower(), Value);
+            // Set by key, so a value that another thread stored since the Remove is replaced.
+            Statuss[StatusType.ToLower()] = Value;
 
             // While walking, only movement changes are sent at once, so the walk updates are not
             // flooded by other status changes.
@@ -112,7 +112,7 @@ namespace ALTEVEX.UserClasses
         internal void AddNoRefresh(string StatusType, string Value)
         {
             RemoveNoRefresh(StatusType);
-            Statuss.Add(StatusType.ToLower(), Value);
+            Statuss[StatusType.ToLower()] = Value;
             ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID).RefreshMyStatus();
         }        
 
@@ -273,9 +273,8 @@ namespace ALTEVEX.UserClasses
 
         internal bool Contains(string StatusType)
         {
-            // The key is not lowercased here, unlike in Add and Remove, so callers must pass the
-            // lowercase name.
-            if (Statuss.Contains(StatusType))
+            // The key is lowercased here, as in Add and Remove.
+            if (Statuss.Contains(StatusType.ToLower()))
                 return true;
             else
                 return false;
@@ -299,7 +298,7 @@ namespace ALTEVEX.UserClasses
 
             if (!Statuss.ContainsKey("wave"))
             {
-                    Statuss.Add("wave", "");
+                    Statuss["wave"] = "";
                     ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID).RefreshMyStatus();
             }
 

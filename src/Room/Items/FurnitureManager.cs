@@ -31,7 +31,7 @@ namespace ALTEVEX.Room.Items
                 FurnitureItems.Append(ServerEnvironment.Encoding.encodeVL64(Furniture.length));
                 FurnitureItems.Append(ServerEnvironment.Encoding.encodeVL64(Furniture.width));
                 FurnitureItems.Append(ServerEnvironment.Encoding.encodeVL64(Furniture.rotation));
-                FurnitureItems.Append(Furniture.z);
+                FurnitureItems.Append(Furniture.z.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 FurnitureItems.Append(Convert.ToChar(2));
                 FurnitureItems.Append(Furniture.Colour);
                 FurnitureItems.Append(Convert.ToChar(2));

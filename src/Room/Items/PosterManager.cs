@@ -43,6 +43,7 @@ namespace ALTEVEX.Room.Items
             {
                 return;
             }
+            if (item == null) { return; }
             if (item.Sprite == "poster") { return; }
             if (item.Sprite == "post.it") { return; }
             item.Custom = Signing.ToString();
@@ -50,7 +51,7 @@ namespace ALTEVEX.Room.Items
 
 
 
-            TheRoom.createMessage("AU" + ID + "\t\t:w=" + item.Width + " l=" + item.Length + " " + item.Rotation + "\t" + item.Custom);
+            TheRoom.createMessage("AU" + ID + "\t" + item.Sprite + "\t\t:w=" + item.Width + " l=" + item.Length + " " + item.Rotation + "\t" + item.Custom);
         }
         internal void AddPoster(int ID, String Sprite, string Length, string Width, String Custom, string Rotation)
         {
@@ -146,9 +147,10 @@ namespace ALTEVEX.Room.Items
 
         private void DscDim(int Time)
         {
-            Disco = new Thread(new ThreadStart(DiscoStart));
-            Disco.Start();
+            Thread MyDisco = Disco = new Thread(new ThreadStart(DiscoStart));
+            MyDisco.Start();
             Thread.Sleep(Time);
+            if (Disco != MyDisco || !MyDisco.IsAlive) { return; }
             Disco.Abort();
             UpdateDimmer(2, 1, 1, "#000000", 255);
             Thread.Sleep(2000);

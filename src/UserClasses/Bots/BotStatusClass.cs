@@ -24,7 +24,7 @@ namespace ALTEVEX.UserClasses.Bots
         /// </summary>
         internal Thread DrinkThread;
 
-        Hashtable Statuss = new Hashtable();
+        Hashtable Statuss = Hashtable.Synchronized(new Hashtable());
 
         internal int RoomID = 0;
 
@@ -37,7 +37,7 @@ namespace ALTEVEX.UserClasses.Bots
         public override string ToString()
         {
             if (Statuss.Count < 1)
-                Statuss = new Hashtable();
+                Statuss = Hashtable.Synchronized(new Hashtable());
             string returnString = "";
             // Iterating over a copy keeps timer and drink threads that change Statuss from
             // breaking the enumeration.
@@ -62,12 +62,12 @@ namespace ALTEVEX.UserClasses.Bots
         /// <param name="Value">Value</param>
         internal void Add(string StatusType, string Value)
         {
-            // Any existing value for this type is removed first, because Hashtable.Add throws on a
-            // duplicate key.
+            // Any existing value for this type is removed first; it is then set by key, so a value
+            // that another thread stored since is replaced.
             Remove(StatusType);
             // Keys are stored lower-cased, so Add("Wave") and Remove("wave") refer to the same
             // entry.
-            Statuss.Add(StatusType.ToLower(), Value);
+            Statuss[StatusType.ToLower()] = Value;
             ALTEVEX.Managers.RoomManager.GetInstance(RoomID).RefreshUser(this.HabboID);
         }
 
@@ -81,7 +81,7 @@ namespace ALTEVEX.UserClasses.Bots
             // Only the removal skips the refresh; the room is still refreshed once after the new
             // value is stored.
             RemoveNoRefresh(StatusType);
-            Statuss.Add(StatusType.ToLower(), Value);
+            Statuss[StatusType.ToLower()] = Value;
             ALTEVEX.Managers.RoomManager.GetInstance(RoomID).RefreshUser(this.HabboID);
         }
 
@@ -248,9 +248,8 @@ namespace ALTEVEX.UserClasses.Bots
         /// <returns>Returns true or false on wheter the Habbo has the status StatusType or not.</returns>
         internal bool Contains(string StatusType)
         {
-            // This lookup is not lower-cased, so a mixed-case type never matches, even though Add
-            // stored it lower-cased.
-            if (Statuss.Contains(StatusType))
+            // The lookup is lower-cased, as Add stored it.
+            if (Statuss.Contains(StatusType.ToLower()))
                 return true;
             return false;
         }
@@ -274,7 +273,7 @@ namespace ALTEVEX.UserClasses.Bots
             // A wave that is already present is kept as is, so no second refresh is sent for it.
             if (!Statuss.ContainsKey("wave"))
             {
-                Statuss.Add("wave", "");
+                Statuss["wave"] = "";
                 ALTEVEX.Managers.RoomManager.GetInstance(RoomID).RefreshUser(this.HabboID);
             }
 
