@@ -193,8 +193,6 @@ namespace ALTEVEX
 
         internal string RunMySQLQueryFirstResult(string TheQuery, string ColumnName)
         {
-            string Result = "";
-
             try
             {
                 MySQL_Command = new OdbcCommand(TheQuery + " LIMIT 1", MySQL_Connector);
@@ -328,7 +326,7 @@ namespace ALTEVEX
                 MySQL_Data_Reader = MySQL_Command.ExecuteReader();
 
                 while (MySQL_Data_Reader.Read())
-                    List += MySQL_Data_Reader[ColumnName].ToString() + (char)ChrBetweenResults;
+                    List += MySQL_Data_Reader[ColumnName].ToString() + ChrBetweenResults;
 
                 MySQL_Data_Reader.Close();
                 return List;

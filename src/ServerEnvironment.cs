@@ -98,7 +98,7 @@ namespace ALTEVEX
 
             Log.ConsoleWriteLine("Setting up Listener...");
 
-            SocketListener SL = new SocketListener();
+            new SocketListener();
         }   
     }
 }

@@ -23,8 +23,7 @@ namespace ALTEVEX.Access
         /// <returns>True if it is banned.</returns>
         internal Boolean GetIsIPBanned(String IP)
         {
-            String[] Banned = new String[100];
-            Banned = ServerEnvironment.MySQL.RunMySQLQuery("SELECT `Expire` FROM `bans` WHERE `IP` = '"+IP+"'","Expire");
+            String[] Banned = ServerEnvironment.MySQL.RunMySQLQuery("SELECT `Expire` FROM `bans` WHERE `IP` = '"+IP+"'","Expire");
             if (Banned.Length == 0) { return false; }
             int Number = Banned.Length;
             for (int i = 0; i < Banned.Length; i++)
@@ -61,7 +60,7 @@ namespace ALTEVEX.Access
                     DateTime time = DateTime.Now;
                     if (time.CompareTo(socketTimeOut) == 1)
                     {
-                        if ((int)client._Level < Settings.TIMEOUT_IGNORE_LEVEL)
+                        if (client._Level < Settings.TIMEOUT_IGNORE_LEVEL)
                         {
                             Log.ConsoleWriteLine("User on socket ID '" +client._MySocketID+ "' timed out {"+client._Username+"}", LogImportanceFlags.Standard);
                             try { client.DropConnection(false); }
@@ -111,8 +110,7 @@ namespace ALTEVEX.Access
 
         internal Boolean GetUserIsBanned(ALTEVEXUser user)
         {
-            String[] Banned = new String[100];
-            Banned = ServerEnvironment.MySQL.RunMySQLQuery("SELECT `Expire` FROM `habbobans` WHERE `HabboID` = '" + user._HabboID + "'", "Expire");
+            String[] Banned = ServerEnvironment.MySQL.RunMySQLQuery("SELECT `Expire` FROM `habbobans` WHERE `HabboID` = '" + user._HabboID + "'", "Expire");
             if (Banned.Length == 0) { return false; }
             int Number = Banned.Length;
             for (int i = 0; i < Banned.Length; i++)
@@ -210,14 +208,14 @@ namespace ALTEVEX.Access
                 ALTEVEXUser client = (ALTEVEXUser)data.Value;
                 if (IncludeAllAbove == false)
                 {
-                    if ((int)client._Level == Level)
+                    if (client._Level == Level)
                     {
                         client.createMessage(Data);
                     }
                 }
                 else
                 {
-                    if (!((int)client._Level < Level))
+                    if (!(client._Level < Level))
                     {
                         client.createMessage(Data);
                     }

@@ -42,10 +42,10 @@ namespace ALTEVEX.Managers
             {
                 if (i == 0)
                 {
-                    NameCount = NameCount + ((int)NameArray[i] ^ 2);
+                    NameCount = NameCount + (NameArray[i] ^ 2);
                     continue;
                 }
-                NameCount = NameCount + ((int)NameArray[i] ^ (int)NameArray[i - 1]);
+                NameCount = NameCount + (NameArray[i] ^ NameArray[i - 1]);
 
             }
             return GetColourByNumber(NameCount);

@@ -39,7 +39,7 @@ namespace ALTEVEX.Room
         {
             Walking = true;
             WalkingPauseDelegate TheDelegate = new WalkingPauseDelegate(WalkingPause);
-            IAsyncResult AsyncResult = TheDelegate.BeginInvoke(null, null);
+            TheDelegate.BeginInvoke(null, null);
         }
         private delegate void  WalkingPauseDelegate();
 

@@ -41,8 +41,7 @@ namespace ALTEVEX.Sockets
                 SocketManager.activeSockets.Add(Placement, s_Worker[Placement]);
                 try
                 {
-                    ALTEVEXUser ALTEVEX_Worker = new ALTEVEXUser(s_Worker[Placement], Placement);
-                    ALTEVEX_Worker = null;
+                    new ALTEVEXUser(s_Worker[Placement], Placement);
                 }
                 catch
                 {

@@ -39,7 +39,7 @@ namespace ALTEVEX.UserClasses
             List<string> Lista =new List<string>(); 
 
               foreach (string s in b.Keys)
-              {Lista.Add(s.ToString());}                  
+              {Lista.Add(s);}                  
 
             //Get all Values - Aquire all statuses.
 
@@ -148,14 +148,14 @@ namespace ALTEVEX.UserClasses
 
             try
             {
-                (DrinkThread).Abort();
+                DrinkThread.Abort();
             }
             catch
             {
             }
             try
             {
-                (WaveThread).Abort();
+                WaveThread.Abort();
             }
             catch
             { }
@@ -176,7 +176,7 @@ namespace ALTEVEX.UserClasses
             AddNoRefresh(StatusType, Value);
 
             DelegateTimedAdd dtd = new DelegateTimedAdd(TimedAddThreaded);
-            IAsyncResult Result = dtd.BeginInvoke(StatusType, TimeValue, null, null);
+            dtd.BeginInvoke(StatusType, TimeValue, null, null);
         }
         /// <summary>
         /// Like AddTimed, but the room is told both when the status is added and when it ends.
@@ -186,7 +186,7 @@ namespace ALTEVEX.UserClasses
             Add(StatusType, Value);
 
             DelegateTimedAdd dtd = new DelegateTimedAdd(TimedAddThreadedRefresh);
-            IAsyncResult Result = dtd.BeginInvoke(StatusType, TimeValue, null, null);
+            dtd.BeginInvoke(StatusType, TimeValue, null, null);
         }
 
 
@@ -214,7 +214,7 @@ namespace ALTEVEX.UserClasses
 
             try
             {
-                (DrinkThread).Abort();
+                DrinkThread.Abort();
             }
             catch
             {
@@ -256,7 +256,7 @@ namespace ALTEVEX.UserClasses
             Add(StatusType, Value);
 
             DelegateTimedAddReplaceWith dtd = new DelegateTimedAddReplaceWith(TimedAddThreadedReplace);
-            IAsyncResult Result = dtd.BeginInvoke(StatusType, Status2, Value2, TimeValue, null, null);
+            dtd.BeginInvoke(StatusType, Status2, Value2, TimeValue, null, null);
         }
 
         /// <summary>

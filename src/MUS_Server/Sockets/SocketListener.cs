@@ -44,7 +44,7 @@ namespace ALTEVEX.MUS_Server.Sockets
                     RemoveSocket(ID);
                     return;
                 }
-                SocketHandling SocketWorker = new SocketHandling(s_Worker[ID], ID);
+                new SocketHandling(s_Worker[ID], ID);
             }
             finally
             {

@@ -201,7 +201,7 @@ namespace ALTEVEX.Room.Items
                 Posters.Append(poster.Rotation);
                 Posters.Append("\t");
                 Posters.Append(poster.Custom);
-                Posters.Append(("\r"));
+                Posters.Append("\r");
             }
             return Posters.ToString();
         }

@@ -69,7 +69,7 @@ namespace ALTEVEX.UserClasses.Bots
         {
             this.Walking = true;
             WalkingPauseDelegate TheDelegate = new WalkingPauseDelegate(WalkingPause);
-            IAsyncResult AsyncResult = TheDelegate.BeginInvoke(null, null);
+            TheDelegate.BeginInvoke(null, null);
         }
 
         private delegate void WalkingPauseDelegate();       

@@ -139,7 +139,7 @@ namespace ALTEVEX.UserClasses.Bots
             DelegateTimedAdd d = new DelegateTimedAdd(TimedAddThreaded);
             // Expiry runs on a thread-pool thread. If the same type is added again before the time
             // runs out, the newer entry is still removed at the earlier expiry.
-            IAsyncResult i = d.BeginInvoke(StatusType, TimeValue, null, null);
+            d.BeginInvoke(StatusType, TimeValue, null, null);
         }
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace ALTEVEX.UserClasses.Bots
             Add(StatusType, Value);
 
             DelegateTimedAdd d = new DelegateTimedAdd(TimedAddThreadedRefresh);
-            IAsyncResult i = d.BeginInvoke(StatusType, TimeValue, null, null);
+            d.BeginInvoke(StatusType, TimeValue, null, null);
         }
 
         internal void TimedAddThreaded(string s, int TimeValue)
@@ -231,7 +231,7 @@ namespace ALTEVEX.UserClasses.Bots
             DelegateTimedAddReplaceWith d = new DelegateTimedAddReplaceWith(TimedAddThreadedReplace);
             // After TimeValue milliseconds, the first status is dropped without a refresh and
             // Status2 is added with one, so the room sees a single swap.
-            IAsyncResult i = d.BeginInvoke(StatusType, Status2, Value2, TimeValue, null, null);
+            d.BeginInvoke(StatusType, Status2, Value2, TimeValue, null, null);
         }
 
         internal void TimedAddThreadedReplace(string s, string Status2, string Value2, int TimeValue)

@@ -35,8 +35,7 @@ namespace ALTEVEX.MUS_Server.Sockets.DataCenter
         {
             try
             {
-                int bytesRead = 0;
-                bytesRead = _MySocket.EndReceive(syncc);
+                int bytesRead = _MySocket.EndReceive(syncc);
                 if (bytesRead == 0)
                 {
                     DropConnection();
@@ -44,7 +43,7 @@ namespace ALTEVEX.MUS_Server.Sockets.DataCenter
                 }
                 char[] chars = new char[bytesRead];
                 System.Text.Decoder d = System.Text.Encoding.Default.GetDecoder();
-                int charLen = d.GetChars(_dataBuffer, 0, bytesRead, chars, 0);
+                d.GetChars(_dataBuffer, 0, bytesRead, chars, 0);
                 string Data = new string(chars);
                 string Header = Data.Substring(0, 4);
                 string[] Params = Data.Substring(4).Split("\x0002".ToCharArray());
