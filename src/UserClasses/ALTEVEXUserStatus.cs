@@ -18,7 +18,7 @@ namespace ALTEVEX.UserClasses
        
         internal Thread WaveThread;
         internal Thread DrinkThread;
-        Hashtable Statuss = Hashtable.Synchronized(new Hashtable());
+        Hashtable Statuses = Hashtable.Synchronized(new Hashtable());
 
         public ALTEVEXUserStatus(int HabboID)
         {
@@ -26,37 +26,37 @@ namespace ALTEVEX.UserClasses
 
 
 
-            this.WaveThread = new Thread(WavHab);
+            this.WaveThread = new Thread(ShowWave);
         }
 
         public override string ToString()
         {
-        if (Statuss.Count<1) Statuss = Hashtable.Synchronized(new Hashtable()); 	
-            string TMP = "";
+        if (Statuses.Count<1) Statuses = Hashtable.Synchronized(new Hashtable()); 	
+            string Result = "";
             // Works on a copy so timer threads that add or remove statuses while this runs do not
             // break the loop over the keys.
-            Hashtable b =(Hashtable)Statuss.Clone();
-            List<string> Lista =new List<string>(); 
+            Hashtable Copy =(Hashtable)Statuses.Clone();
+            List<string> Keys =new List<string>(); 
 
-              foreach (string s in b.Keys)
-              {Lista.Add(s);}                  
+              foreach (string s in Copy.Keys)
+              {Keys.Add(s);}                  
 
             //Get all Values - Aquire all statuses.
 
-            for (int i = 0; i < Lista.Count; i++)
+            for (int i = 0; i < Keys.Count; i++)
             {
                             
                 // A status with an empty value is written as its name alone, so "wave" gives
                 // "wave/" while "sit" with "1.0" gives "sit 1.0/".
-                if (b[Lista[i]].ToString() != "")
+                if (Copy[Keys[i]].ToString() != "")
                 {
-                    TMP = TMP + Lista[i] + " " + b[Lista[i]] + "/";
+                    Result = Result + Keys[i] + " " + Copy[Keys[i]] + "/";
                 }
                 else
-                    TMP = TMP + Lista[i] + "/";
+                    Result = Result + Keys[i] + "/";
 
             }            
-            return TMP;
+            return Result;
         }
 
         /// <summary>
@@ -74,10 +74,10 @@ namespace ALTEVEX.UserClasses
 
             if (StatusType.ToLower() == "sit")
             {
-            int a = ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._InnerRoomID;
+            int InnerID = ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._InnerRoomID;
 
-            int x = ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom.GetInstanceUserValues(a).X;
-            int y = ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom.GetInstanceUserValues(a).Y;
+            int x = ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom.GetInstanceUserValues(InnerID).X;
+            int y = ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom.GetInstanceUserValues(InnerID).Y;
 
             // A sit request away from a seat is dropped without adding the status or refreshing.
             if (!ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom._FurnitureManager.IsSeat(x, y))
@@ -85,12 +85,12 @@ namespace ALTEVEX.UserClasses
 
             // Turns head and body to the seat's rotation so the sitting visitor faces the way the
             // seat does.
-            ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom.GetInstanceUserValues(a).HeadDirection = ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom._RotationCord[x,y];
-            ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom.GetInstanceUserValues(a).BodyDirection = ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom._RotationCord[x,y];
+            ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom.GetInstanceUserValues(InnerID).HeadDirection = ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom._RotationCord[x,y];
+            ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom.GetInstanceUserValues(InnerID).BodyDirection = ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom._RotationCord[x,y];
             }
 
             // Set by key, so a value that another thread stored since the Remove is replaced.
-            Statuss[StatusType.ToLower()] = Value;
+            Statuses[StatusType.ToLower()] = Value;
 
             // While walking, only movement changes are sent at once, so the walk updates are not
             // flooded by other status changes.
@@ -112,15 +112,15 @@ namespace ALTEVEX.UserClasses
         internal void AddNoRefresh(string StatusType, string Value)
         {
             RemoveNoRefresh(StatusType);
-            Statuss[StatusType.ToLower()] = Value;
+            Statuses[StatusType.ToLower()] = Value;
             ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID).RefreshMyStatus();
         }        
 
         internal void Remove(string StatusType)
         {
-            if (Statuss.ContainsKey(StatusType.ToLower()))
+            if (Statuses.ContainsKey(StatusType.ToLower()))
             {
-                Statuss.Remove(StatusType.ToLower());
+                Statuses.Remove(StatusType.ToLower());
 
                 if (ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._MyRoom.GetInstanceUserValues(ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID)._InnerRoomID).Walking)
                 {
@@ -136,15 +136,15 @@ namespace ALTEVEX.UserClasses
 
         internal void RemoveNoRefresh(string StatusType)
         {
-            if (Statuss.ContainsKey(StatusType.ToLower()))
+            if (Statuses.ContainsKey(StatusType.ToLower()))
             {
-                Statuss.Remove(StatusType.ToLower());
+                Statuses.Remove(StatusType.ToLower());
             }
         }
 
         internal void Clear()
         {
-            Statuss.Clear();
+            Statuses.Clear();
 
             try
             {
@@ -219,7 +219,7 @@ namespace ALTEVEX.UserClasses
             catch
             {
             }
-            DrinkThread = new Thread(Drink2);
+            DrinkThread = new Thread(DrinkRounds);
             DrinkThread.Start();
         }
 
@@ -227,7 +227,7 @@ namespace ALTEVEX.UserClasses
         /// Each round shows the drink carried, then a sip, then carried again; with TIMES_TO_DRINK
         /// at 3 that is three sips, and the cup is removed at the end.
         /// </summary>
-        private void Drink2()
+        private void DrinkRounds()
         {
                 for (int i = 0; i < Settings.TIMES_TO_DRINK; i++)
                 {
@@ -274,7 +274,7 @@ namespace ALTEVEX.UserClasses
         internal bool Contains(string StatusType)
         {
             // The key is lowercased here, as in Add and Remove.
-            if (Statuss.Contains(StatusType.ToLower()))
+            if (Statuses.Contains(StatusType.ToLower()))
                 return true;
             else
                 return false;
@@ -289,16 +289,16 @@ namespace ALTEVEX.UserClasses
         internal void Wave()
         {
             WaveThread.Abort();
-            WaveThread = new Thread(WavHab);
+            WaveThread = new Thread(ShowWave);
             WaveThread.Start();
         }
 
-        private void WavHab()
+        private void ShowWave()
         {
 
-            if (!Statuss.ContainsKey("wave"))
+            if (!Statuses.ContainsKey("wave"))
             {
-                    Statuss["wave"] = "";
+                    Statuses["wave"] = "";
                     ALTEVEX.Managers.ALTEVEXUserManager.GetInstance(HabboID).RefreshMyStatus();
             }
 

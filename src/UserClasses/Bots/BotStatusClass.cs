@@ -7,7 +7,7 @@ namespace ALTEVEX.UserClasses.Bots
 {
     class BotStatusClass
     {
-        int HabboID = 0;
+        int InnerRoomID = 0;
 
         /// <summary>
         /// Whatever the bot's drink ID "is currently drinking". 0 by default.
@@ -24,24 +24,24 @@ namespace ALTEVEX.UserClasses.Bots
         /// </summary>
         internal Thread DrinkThread;
 
-        Hashtable Statuss = Hashtable.Synchronized(new Hashtable());
+        Hashtable Statuses = Hashtable.Synchronized(new Hashtable());
 
         internal int RoomID = 0;
 
-        public BotStatusClass(int HabboID, int RoomID)
+        public BotStatusClass(int InnerRoomID, int RoomID)
         {
-            this.HabboID = HabboID;
+            this.InnerRoomID = InnerRoomID;
             this.RoomID = RoomID;
-            WaveThread = new Thread(new ThreadStart(WavHab));
+            WaveThread = new Thread(new ThreadStart(ShowWave));
         }
         public override string ToString()
         {
-            if (Statuss.Count < 1)
-                Statuss = Hashtable.Synchronized(new Hashtable());
+            if (Statuses.Count < 1)
+                Statuses = Hashtable.Synchronized(new Hashtable());
             string returnString = "";
-            // Iterating over a copy keeps timer and drink threads that change Statuss from
+            // Iterating over a copy keeps timer and drink threads that change Statuses from
             // breaking the enumeration.
-            Hashtable cloned = (Hashtable)Statuss.Clone();
+            Hashtable cloned = (Hashtable)Statuses.Clone();
             string tempS;
             foreach (string s in cloned.Keys)
             {
@@ -67,8 +67,8 @@ namespace ALTEVEX.UserClasses.Bots
             Remove(StatusType);
             // Keys are stored lower-cased, so Add("Wave") and Remove("wave") refer to the same
             // entry.
-            Statuss[StatusType.ToLower()] = Value;
-            ALTEVEX.Managers.RoomManager.GetInstance(RoomID).RefreshUser(this.HabboID);
+            Statuses[StatusType.ToLower()] = Value;
+            ALTEVEX.Managers.RoomManager.GetInstance(RoomID).RefreshUser(this.InnerRoomID);
         }
 
         /// <summary>
@@ -81,24 +81,24 @@ namespace ALTEVEX.UserClasses.Bots
             // Only the removal skips the refresh; the room is still refreshed once after the new
             // value is stored.
             RemoveNoRefresh(StatusType);
-            Statuss[StatusType.ToLower()] = Value;
-            ALTEVEX.Managers.RoomManager.GetInstance(RoomID).RefreshUser(this.HabboID);
+            Statuses[StatusType.ToLower()] = Value;
+            ALTEVEX.Managers.RoomManager.GetInstance(RoomID).RefreshUser(this.InnerRoomID);
         }
 
         internal void Remove(string StatusType)
         {
-            if (Statuss.ContainsKey(StatusType.ToLower()))
+            if (Statuses.ContainsKey(StatusType.ToLower()))
             {
-                Statuss.Remove(StatusType.ToLower());
-                ALTEVEX.Managers.RoomManager.GetInstance(RoomID).RefreshUser(this.HabboID);
+                Statuses.Remove(StatusType.ToLower());
+                ALTEVEX.Managers.RoomManager.GetInstance(RoomID).RefreshUser(this.InnerRoomID);
             }
         }
 
         internal void RemoveNoRefresh(string StatusType)
         {
-            if (Statuss.ContainsKey(StatusType.ToLower()))
+            if (Statuses.ContainsKey(StatusType.ToLower()))
             {
-                Statuss.Remove(StatusType.ToLower());
+                Statuses.Remove(StatusType.ToLower());
             }
         }
 
@@ -107,7 +107,7 @@ namespace ALTEVEX.UserClasses.Bots
         /// </summary>
         internal void Clear()
         {
-            Statuss.Clear();
+            Statuses.Clear();
 
             try
             {
@@ -121,7 +121,7 @@ namespace ALTEVEX.UserClasses.Bots
             }
             catch { }
 
-            ALTEVEX.Managers.RoomManager.GetInstance(RoomID).RefreshUser(this.HabboID);
+            ALTEVEX.Managers.RoomManager.GetInstance(RoomID).RefreshUser(this.InnerRoomID);
         }
 
         internal delegate void DelegateTimedAdd(string s, int TimeValue);
@@ -187,12 +187,12 @@ namespace ALTEVEX.UserClasses.Bots
 
             // A new thread is started every time, so calling Drink again restarts the sip cycle
             // with the new ID.
-            DrinkThread = new Thread(new ThreadStart(Drink2));
+            DrinkThread = new Thread(new ThreadStart(DrinkRounds));
             DrinkThread.Start();
 
         }
 
-        void Drink2()
+        void DrinkRounds()
         {
             // Each pass shows carrying, then sipping, then carrying again; the room is refreshed
             // only by the Add calls, so the status briefly removed between them is never sent on
@@ -249,7 +249,7 @@ namespace ALTEVEX.UserClasses.Bots
         internal bool Contains(string StatusType)
         {
             // The lookup is lower-cased, as Add stored it.
-            if (Statuss.Contains(StatusType.ToLower()))
+            if (Statuses.Contains(StatusType.ToLower()))
                 return true;
             return false;
         }
@@ -264,17 +264,17 @@ namespace ALTEVEX.UserClasses.Bots
             // The thread built in the constructor has never been started, so the first wave aborts
             // an unstarted thread before replacing it.
             WaveThread.Abort();
-            WaveThread = new Thread(new ThreadStart(WavHab));
+            WaveThread = new Thread(new ThreadStart(ShowWave));
             WaveThread.Start();
         }
 
-        void WavHab()
+        void ShowWave()
         {
             // A wave that is already present is kept as is, so no second refresh is sent for it.
-            if (!Statuss.ContainsKey("wave"))
+            if (!Statuses.ContainsKey("wave"))
             {
-                Statuss["wave"] = "";
-                ALTEVEX.Managers.RoomManager.GetInstance(RoomID).RefreshUser(this.HabboID);
+                Statuses["wave"] = "";
+                ALTEVEX.Managers.RoomManager.GetInstance(RoomID).RefreshUser(this.InnerRoomID);
             }
 
             // The wave lasts one second; Remove then refreshes the room.
