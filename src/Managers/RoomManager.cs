@@ -20,9 +20,9 @@ namespace ALTEVEX.Managers
             Random rnd = new Random();
             StringBuilder SB = new StringBuilder();
 
-            int RandonNumber1 = -1;
-            int RandonNumber2 = -1;
-            int RandonNumber3 = -1;
+            int RandomNumber1 = -1;
+            int RandomNumber2 = -1;
+            int RandomNumber3 = -1;
 
             // With fewer than six rooms, the first three in enumeration order are used. For
             // example, two rooms give indexes 0 and 1, and the third slot stays -1 and is skipped.
@@ -30,31 +30,31 @@ namespace ALTEVEX.Managers
             {
                 if (activeRoomClasses.Count > 0)
                 {
-                    RandonNumber1 = 0;
+                    RandomNumber1 = 0;
                 }
                 if (activeRoomClasses.Count > 1)
                 {
-                    RandonNumber2 = 1;
+                    RandomNumber2 = 1;
                 }
                 if (activeRoomClasses.Count > 2)
                 {
-                    RandonNumber3 = 2;
+                    RandomNumber3 = 2;
                 }
             }
             else
             {
-                RandonNumber1 = rnd.Next(0, activeRoomClasses.Count);
-                RandonNumber2 = RandonNumber1;
+                RandomNumber1 = rnd.Next(0, activeRoomClasses.Count);
+                RandomNumber2 = RandomNumber1;
                 // Redraws until the picks differ. This always finishes because this branch has at
                 // least six rooms.
-                while (RandonNumber2 == RandonNumber1)
+                while (RandomNumber2 == RandomNumber1)
                 {
-                    RandonNumber2 = rnd.Next(0, activeRoomClasses.Count);
+                    RandomNumber2 = rnd.Next(0, activeRoomClasses.Count);
                 }
-                RandonNumber3 = RandonNumber1;
-                while (RandonNumber3 == RandonNumber2 || RandonNumber3 == RandonNumber1)
+                RandomNumber3 = RandomNumber1;
+                while (RandomNumber3 == RandomNumber2 || RandomNumber3 == RandomNumber1)
                 {
-                    RandonNumber3 = rnd.Next(0, activeRoomClasses.Count);
+                    RandomNumber3 = rnd.Next(0, activeRoomClasses.Count);
                 }
             }
 
@@ -65,37 +65,37 @@ namespace ALTEVEX.Managers
             for (int i = 0; i < 3; i++)
             {
                 int indexshow = -1;
-                if (i == 0) indexshow = RandonNumber1;
-                if (i == 1) indexshow = RandonNumber2;
-                if (i == 2) indexshow = RandonNumber3;
+                if (i == 0) indexshow = RandomNumber1;
+                if (i == 1) indexshow = RandomNumber2;
+                if (i == 2) indexshow = RandomNumber3;
                 if (indexshow == -1) continue;
 
-                GenericRoomClass _REC_GenericRoomClass = GetIndexRoom(indexshow);
+                GenericRoomClass RecommendedRoom = GetIndexRoom(indexshow);
 
                 // Rooms of type 1 are never recommended.
-                if (_REC_GenericRoomClass._RoomType == 1) continue;
+                if (RecommendedRoom._RoomType == 1) continue;
 
 
-                SB.Append(ServerEnvironment.Encoding.encodeVL64(_REC_GenericRoomClass._RoomID));
-                SB.Append(_REC_GenericRoomClass._RoomName);
+                SB.Append(ServerEnvironment.Encoding.encodeVL64(RecommendedRoom._RoomID));
+                SB.Append(RecommendedRoom._RoomName);
                 // String fields end with char 2. VL64 numbers are appended with no separator.
                 SB.Append((char)2);
                 // The owner name is shown if the viewer's level reaches CAN_VIEW_OWNERS_LEVEL or
                 // the room allows it. Otherwise "-" is shown.
-                if (Level >= Settings.CAN_VIEW_OWNERS_LEVEL || _REC_GenericRoomClass._ShowOwner)
+                if (Level >= Settings.CAN_VIEW_OWNERS_LEVEL || RecommendedRoom._ShowOwner)
                 {
-                    SB.Append(ServerEnvironment.MySQL.RunMySQLQueryFirstResult("SELECT `username` FROM `users` WHERE `ID` = '" + _REC_GenericRoomClass.OwnerID + "'", "username"));
+                    SB.Append(ServerEnvironment.MySQL.RunMySQLQueryFirstResult("SELECT `username` FROM `users` WHERE `ID` = '" + RecommendedRoom.OwnerID + "'", "username"));
                 }
                 else
                 {
                     SB.Append("-");
                 }
                 SB.Append((char)2);
-                SB.Append(_REC_GenericRoomClass._CurrentAccessLevel.ToString());
+                SB.Append(RecommendedRoom._CurrentAccessLevel.ToString());
                 SB.Append((char)2);
-                SB.Append(ServerEnvironment.Encoding.encodeVL64(_REC_GenericRoomClass.UserCount));
-                SB.Append(ServerEnvironment.Encoding.encodeVL64(_REC_GenericRoomClass._MaxUsers));
-                SB.Append(_REC_GenericRoomClass._RoomDescription);
+                SB.Append(ServerEnvironment.Encoding.encodeVL64(RecommendedRoom.UserCount));
+                SB.Append(ServerEnvironment.Encoding.encodeVL64(RecommendedRoom._MaxUsers));
+                SB.Append(RecommendedRoom._RoomDescription);
                 SB.Append((char)2);
 
                 SendEncodedValue++;

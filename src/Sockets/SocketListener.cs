@@ -22,7 +22,7 @@ namespace ALTEVEX.Sockets
             Log.ConsoleWriteLine("Listener Setup.");
             Log.ConsoleWriteLine("Server now running");
         }
-        private void sListener_ConnectionRequest(IAsyncResult syncc)
+        private void sListener_ConnectionRequest(IAsyncResult Result)
         {
             int Placement;
 
@@ -31,13 +31,13 @@ namespace ALTEVEX.Sockets
             if (Placement == 0)
             {
                 Log.ConsoleWriteLine("Connection rejected - no free sockets");
-                s_Listener.EndAccept(syncc).Close();
+                s_Listener.EndAccept(Result).Close();
                 s_Listener.BeginAccept(new AsyncCallback(sListener_ConnectionRequest), null);
             }
             else
             {
                 Log.ConsoleWriteLine("Connection accepted");
-                s_Worker[Placement] = s_Listener.EndAccept(syncc);
+                s_Worker[Placement] = s_Listener.EndAccept(Result);
                 SocketManager.activeSockets.Add(Placement, s_Worker[Placement]);
                 try
                 {

@@ -28,17 +28,17 @@ namespace ALTEVEX.MUS_Server.Sockets
             s_Worker[ID].Close();
             s_Worker[ID] = null;
         }
-        static void ConnectionRequest(IAsyncResult syncc)
+        static void ConnectionRequest(IAsyncResult Result)
         {
             try
             {
                 int ID = GetFreeSocket();
                 if (ID == -1)
                 {
-                    s_Listener.EndAccept(syncc).Close();
+                    s_Listener.EndAccept(Result).Close();
                     return;
                 }
-                s_Worker[ID] = s_Listener.EndAccept(syncc);
+                s_Worker[ID] = s_Listener.EndAccept(Result);
                 if (s_Worker[ID].RemoteEndPoint.ToString().Split(":".ToCharArray())[0] != Settings.MUS_ACCESS_IP)
                 {
                     RemoveSocket(ID);

@@ -141,11 +141,11 @@ namespace ALTEVEX.Room.Items
             catch
             {
             }
-            DiscoDimmerDel del = new DiscoDimmerDel(this.DscDim);
+            DiscoDimmerDel del = new DiscoDimmerDel(this.RunDisco);
             del.BeginInvoke(Time * 1000, null, null);
         }
 
-        private void DscDim(int Time)
+        private void RunDisco(int Time)
         {
             Thread MyDisco = Disco = new Thread(new ThreadStart(DiscoStart));
             MyDisco.Start();

@@ -18,7 +18,7 @@ namespace ALTEVEX.MUS_Server.Sockets.DataCenter
         }
         private void init()
         {
-            _pfnWorkerCallBack = new AsyncCallback(DataRecieved);
+            _pfnWorkerCallBack = new AsyncCallback(DataReceived);
             WaitForData();
         }
         private void WaitForData()
@@ -31,11 +31,11 @@ namespace ALTEVEX.MUS_Server.Sockets.DataCenter
                 }
             }
         }
-        private void DataRecieved(IAsyncResult syncc)
+        private void DataReceived(IAsyncResult Result)
         {
             try
             {
-                int bytesRead = _MySocket.EndReceive(syncc);
+                int bytesRead = _MySocket.EndReceive(Result);
                 if (bytesRead == 0)
                 {
                     DropConnection();
