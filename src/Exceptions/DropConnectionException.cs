@@ -19,8 +19,8 @@ namespace ALTEVEX.Exceptions
         /// <summary>
         /// Throws NullReferenceException if message is null, because ToString is called on it.
         /// </summary>
-        public DropConnectionException(string message, Exception myNew)
-            : base(message,myNew)
+        public DropConnectionException(string message, Exception innerException)
+            : base(message,innerException)
         {
             this.s = message.ToString();
         }
