@@ -32,7 +32,6 @@ namespace ALTEVEX.Sockets
             {
                 Log.ConsoleWriteLine("Connection rejected - no free sockets");
                 s_Listener.EndAccept(Result).Close();
-                s_Listener.BeginAccept(new AsyncCallback(sListener_ConnectionRequest), null);
             }
             else
             {
@@ -48,8 +47,8 @@ namespace ALTEVEX.Sockets
                     SocketManager.activeSockets.Remove(Placement);
                     s_Worker[Placement].Close();
                 }
-                s_Listener.BeginAccept(new AsyncCallback(sListener_ConnectionRequest), null);
             }
+            s_Listener.BeginAccept(new AsyncCallback(sListener_ConnectionRequest), null);
         }      
 
         private int FindEmptySocket()
